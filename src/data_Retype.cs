@@ -8,7 +8,7 @@ namespace Account2022.DataManage
     {
         private static SqlParameter Param(string name, string value)
         {
-            return new SqlParameter(name, (object)value ?? string.Empty);
+            return new SqlParameter(name, value ?? string.Empty);
         }
 
         /// <summary>
