@@ -25,25 +25,25 @@ while (true)
 
 void Serve(TcpClient client)
 {
-    using NetworkStream s = client.GetStream();
+    using NetworkStream stream = client.GetStream();
     try
     {
         while (true)
         {
-            var m = new MemoryStream();
-            var h = new byte[8];
+            var message = new MemoryStream();
+            var header = new byte[8];
             do
             {
-                s.ReadExactly(h);
-                var b = new byte[(h[2] << 8 | h[3]) - 8];
-                s.ReadExactly(b);
-                m.Write(b);
-            } while ((h[1] & 1) == 0);
-            var o = new MemoryStream();
-            var w = new BinaryWriter(o);
-            if (h[0] == 0x12)
+                stream.ReadExactly(header);
+                var body = new byte[(header[2] << 8 | header[3]) - 8];
+                stream.ReadExactly(body);
+                message.Write(body);
+            } while ((header[1] & 1) == 0);
+            var reply = new MemoryStream();
+            var w = new BinaryWriter(reply);
+            if (header[0] == 0x12)
                 w.Write(new byte[] { 1, 0, 6, 0, 1, 0xFF, 2 });
-            else if (h[0] == 0x10)
+            else if (header[0] == 0x10)
             {
                 w.Write(new byte[] { 0xE3, 8, 0, 7, 5, 9, 4, 0xD0, 0x24, 0, 0, 0xAD, 18, 0, 1, 0x74, 0, 0, 4 });
                 BVarChar(w, "stub");
@@ -51,14 +51,14 @@ void Serve(TcpClient client)
                 Done(w, 0, 0, 0);
             }
             else
-                Request(h[0], new BinaryReader(new MemoryStream(m.ToArray())), o, w);
-            byte[] d = o.ToArray();
+                Request(header[0], new BinaryReader(new MemoryStream(message.ToArray())), reply, w);
+            byte[] data = reply.ToArray();
             byte id = 1;
-            for (int at = 0; at < d.Length; at += 4088)
+            for (int at = 0; at < data.Length; at += 4088)
             {
-                int n = Math.Min(4088, d.Length - at);
-                s.Write(new byte[] { 4, (byte)(at + n == d.Length ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, id++, 0 });
-                s.Write(d, at, n);
+                int n = Math.Min(4088, data.Length - at);
+                stream.Write(new byte[] { 4, (byte)(at + n == data.Length ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, id++, 0 });
+                stream.Write(data, at, n);
             }
         }
     }
@@ -68,7 +68,7 @@ void Serve(TcpClient client)
 }
 
 // SQL batch (0x01) or RPC (0x03): sp_executesql, or the procedure PUB_PAGECHANGE
-void Request(int type, BinaryReader r, MemoryStream o, BinaryWriter w)
+void Request(int type, BinaryReader r, MemoryStream reply, BinaryWriter w)
 {
     try
     {
@@ -126,7 +126,7 @@ void Request(int type, BinaryReader r, MemoryStream o, BinaryWriter w)
     }
     catch (Exception e)
     {
-        o.SetLength(0);
+        reply.SetLength(0);
         w.Write((byte)0xAA);
         w.Write((short)(14 + 2 * e.Message.Length));
         w.Write(50000);
